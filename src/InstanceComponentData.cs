@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Infrastructure
+{
+    /// <summary>
+    /// Saved state of a component: its config path, key and child states.
+    /// </summary>
+    public struct InstanceComponentData
+    {
+        public List<GameComponentState> subComponents;
+        public string configPath;
+        public string key;
+    }
+}
