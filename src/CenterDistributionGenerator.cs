@@ -66,7 +66,7 @@ namespace Infrastructure
                 
             }
 
-            public CenterDistributionData(QuickConfigReader.ConfigEntity config)
+            public CenterDistributionData(ConfigEntity config)
             {
                 minDistanceFromBorders = config.GetValue<int>("min-distance-from-border");
                 maxDistanceFromBorders = config.GetValue<int>("max-distance-from-border");

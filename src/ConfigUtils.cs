@@ -12,7 +12,7 @@ namespace Infrastructure
         /// <summary>
         /// Keys are parsed to K; values go through ParseConfigValue to T.
         /// </summary>
-        public static Dictionary<K, T> ParseDictionarySpecificKey<K, T>(ConfigEntity parentEntity, string key)
+        public static Dictionary<K, T> ParseDictionarySpecificKey<K, T>(ConfigEntity parentEntity, string key = null)
         {
             return ParseDictionary<T>(parentEntity, key).ToDictionary(x => ParseConfigValue<K>(x.Key), x => x.Value);
         }

@@ -103,8 +103,8 @@ namespace Infrastructure
         }
 
         /// <summary>
-        /// Splats each unit onto the four cells nearest it, weighting by 1 minus squared distance,
-        /// then turns summed velocity into a mean scaled by unitSpeed.
+        /// Splats each unit onto the four cells nearest it, weighting by 1 minus squared distance to
+        /// the cell centre, then turns summed velocity into a mean scaled by unitSpeed.
         /// </summary>
         private void DoContinuum(ContinuumEntity[] units)
         {
@@ -132,7 +132,7 @@ namespace Infrastructure
                 void DoTile(int x, int y) 
                 {
                     if (!MapUtils.IsInBounds(x, y, size.x, size.y)) return;
-                    float distSq = MapUtils.GetDistanceSquared(unit.position.x, unit.position.y, x, y);
+                    float distSq = MapUtils.GetDistanceSquared(unit.position.x, unit.position.y, x + 0.5f, y + 0.5f);
                     // Cells more than one unit away get nothing, so weights stay in 0..1 per unit
                     // before the multiplier.
                     if (distSq > 1) return;

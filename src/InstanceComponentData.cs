@@ -5,6 +5,7 @@ namespace Infrastructure
     /// <summary>
     /// Saved state of a component: its config path, key and child states.
     /// </summary>
+    [System.Serializable]
     public struct InstanceComponentData
     {
         public List<GameComponentState> subComponents;

@@ -1,4 +1,3 @@
-using Logging;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -218,7 +217,8 @@ namespace Infrastructure
 
         public TileMapGenStepGeneratePerlin(TileBasedMapGenerator gen, ConfigEntity config) : base(gen, config)
         {
-            random = config.HasChild("randomgen") ? gen.GetData<RandomGenerator>(config.GetValue<string>("randomgen")) : new RandomGenerator();
+            // The shared instance is the one GenerateMap seeds, so the noise follows the seed.
+            random = config.HasChild("randomgen") ? gen.GetData<RandomGenerator>(config.GetValue<string>("randomgen")) : RandomGenerator.Instance;
             mapFrequencies = ConfigUtils.ParseDictionary<float>(config, "rawmaps");
             combineWeights = new Dictionary<string, Dictionary<string, float>>();
             if (config.HasChild("combinedmaps"))

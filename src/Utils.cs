@@ -32,13 +32,13 @@ namespace Infrastructure
             return result;
         }
 
-        public static T GetRandomElement<T>(List<T> list, T defaultValue = default(T))
+        public static T GetRandomElement<T>(this List<T> list, T defaultValue = default(T))
         {
             if (list.Count == 0) return defaultValue;
             return list[Random.Range(0, list.Count)];
         }
         
-        public static T GetRandomElement<T>(HashSet<T> set, T defaultValue = default(T))
+        public static T GetRandomElement<T>(this HashSet<T> set, T defaultValue = default(T))
         {
             if (set.Count == 0) return defaultValue;
             // A HashSet has no indexer, so the set is walked up to the chosen position. The cost
@@ -53,7 +53,7 @@ namespace Infrastructure
             return set.First();
         }
         
-        public static T GetRandomElement<T>(T[] array)
+        public static T GetRandomElement<T>(this T[] array)
         {
             if (array.Length == 0) return default(T);
             return array[Random.Range(0, array.Length)];
@@ -489,7 +489,7 @@ namespace Infrastructure
 
         public static int[] MakeCountingEnum(int start, int amount)
         {
-            var result = new int[start + amount];
+            var result = new int[amount];
             for (int i = 0; i < result.Length; i++)
             {
                 result[i] = i + start;
@@ -568,14 +568,14 @@ namespace Infrastructure
             return -change / 2 * (time * (time - 2) - 1) + startValue;
         }
 
-        public static T InstantiateByClass<T>(string objType, Type nsType, object[] constructorParams, Func<T> defaultGetter, Func<T> errorGetter)
+        public static T InstantiateByClass<T>(string objType, Type nsType, object[] constructorParams, Func<T> defaultGetter = null, Func<T> errorGetter = null)
         {
             var ns = nsType.Namespace;
             var assembly = nsType.Assembly.FullName;
             return InstantiateByClass<T>(objType, ns, assembly, constructorParams, defaultGetter, errorGetter);
         }
         
-        public static T InstantiateByClass<T>(string objType, string ns, string assembly, object[] constructorParams, Func<T> defaultGetter, Func<T> errorGetter)
+        public static T InstantiateByClass<T>(string objType, string ns, string assembly, object[] constructorParams, Func<T> defaultGetter = null, Func<T> errorGetter = null)
         {
             // This marker string asks for the default getter, and no type lookup happens.
             if (objType == "~~Default~~") return defaultGetter();
@@ -701,7 +701,7 @@ namespace Infrastructure
         /// <summary>
         /// The invariant culture makes "1.5" parse the same regardless of the system locale.
         /// </summary>
-        public static float ParseFloat(string str) => float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
+        public static float ParseFloat(this string str) => float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
         public static int ParseInt(string str) => int.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
         /// <summary>
         /// The hex style takes digits only. A "0x" prefix is not accepted.
@@ -927,10 +927,12 @@ namespace Infrastructure
 
         public static void SetRandomSeed(int seed)
         {
+            // The shared generator is made before seeding, as making it draws from Unity's generator.
+            var randomGenerator = RandomGenerator.Instance;
             UnityEngine.Random.InitState(seed);
             // Unity's generator is seeded first and then used to derive the RandomGenerator seed,
             // so one seed reproduces both sequences.
-            RandomGenerator.Instance.SetSeed(UnityEngine.Random.Range(int.MinValue, int.MaxValue));
+            randomGenerator.SetSeed(UnityEngine.Random.Range(int.MinValue, int.MaxValue));
         }
     }
 }

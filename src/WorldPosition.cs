@@ -31,7 +31,7 @@ namespace Infrastructure
             return new Vector2(x,y);
         }
         
-        public Vector3 ToVector3(float height)
+        public Vector3 ToVector3(float height = 0)
         {
             // Its y becomes the Vector3 z, and height fills the Vector3 y.
             return new Vector3(x,height, y);
