@@ -120,11 +120,11 @@ namespace Infrastructure
                 }
                 if (typeof(ICreateFromConfig).IsAssignableFrom(typeof(T)) && val is ConfigEntity)
                 {
-                    return Utils.InstantiateByClass<T>(typeof(T).Name, typeof(T), new object[] { val });
+                    return Utils.InstantiateByClass<T>(typeof(T).FullName, null, typeof(T).Assembly.FullName, new object[] { val });
                 }
                 if (typeof(ICreateFromString).IsAssignableFrom(typeof(T)) && val is string)
                 {
-                    return Utils.InstantiateByClass<T>(typeof(T).Name, typeof(T), new object[] { val });
+                    return Utils.InstantiateByClass<T>(typeof(T).FullName, null, typeof(T).Assembly.FullName, new object[] { val });
                 }
                 if (typeof(T).IsEnum && val is string)
                 {

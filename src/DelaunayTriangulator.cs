@@ -21,6 +21,9 @@ namespace Infrastructure
         {
             var points = new List<DelaunayVoronoi.Point>(positions.Select(
                 pos => new DelaunayVoronoi.Point(pos.x, pos.y)));
+            // Two points make no triangle without a helper corner: their one line is the graph.
+            if (points.Count == 2)
+                return new HashSet<GridLine> { new GridLine(positions.First(), positions.Last()).Sort() };
             
             var delaunay = new DelaunayVoronoi.Delaunay();
             // Sets the area of the triangulation from the map size.

@@ -60,11 +60,11 @@ namespace Infrastructure
             {
                 if (hasModOptionDict[reqPath])
                 {
-                    // Only Sprite requests reuse the cached object. Other types fall through and
-                    // reload from the mod folder.
-                    if (typeof(T) == typeof(Sprite))
+                    // Only Sprite requests reuse a cached sprite. Other types, and a Sprite after a
+                    // texture of the same path, fall through and reload from the mod folder.
+                    if (typeof(T) == typeof(Sprite) && externalSpritesDict[reqPath] is T cached)
                     {
-                        return (T)(System.Object)externalSpritesDict[reqPath];
+                        return cached;
                     }
                 }
                 else

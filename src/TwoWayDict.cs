@@ -35,8 +35,7 @@ namespace Infrastructure
 
         public void Remove(T1 t1)
         {
-            T2 second = firstToSecond.GetOrDefault(t1);
-            if (second == null)
+            if (!firstToSecond.TryGetValue(t1, out T2 second))
             {
                 return;
             }
@@ -47,8 +46,7 @@ namespace Infrastructure
 
         public void Remove(T2 t2)
         {
-            T1 first = secondToFirst.GetOrDefault(t2);
-            if (first == null)
+            if (!secondToFirst.TryGetValue(t2, out T1 first))
             {
                 return;
             }

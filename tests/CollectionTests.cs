@@ -47,6 +47,18 @@ namespace MobileBase
             dict.Remove("missing");
             Assert.Empty(dict.Dict1);
             Assert.Empty(dict.Dict2);
+            // A key that is not held leaves both maps alone, also for value types.
+            var numbers = new TwoWayDict<string, int>();
+            numbers.Add("zero", 0);
+            numbers.Add("one", 1);
+            numbers.Remove("missing");
+            numbers.Remove("one");
+            Assert.Equal(new[] { "zero" }, numbers.Dict1.Keys);
+            Assert.Equal(new[] { 0 }, numbers.Dict2.Keys);
+            var names = new TwoWayDict<int, string>();
+            names.Add(0, "zero");
+            names.Remove("nine");
+            Assert.Equal((1, 1), (names.Dict1.Count, names.Dict2.Count));
             Assert.True(new Pair<string, int>("x", 1) == new Pair<string, int>("x", 1));
             Assert.True(new Pair<string, int>("x", 1) != null);
 

@@ -245,6 +245,10 @@ namespace MobileBase
                 reached.Add(next.p);
             }
             Assert.Equal(best, tree.Sum(l => Len(l.a, l.b)), 6);
+
+            // Two points make no triangle of their own: the tree is the one line between them.
+            var pair = new[] { new GridPosition(3, 30), new GridPosition(20, 5) };
+            Assert.Equal(new[] { new GridLine(pair[0], pair[1]).Sort() }, triangulator.GetMST(triangulator.GetDelaunay(pair, 40, 40)));
         }
 
         [Fact]

@@ -135,6 +135,9 @@ namespace MobileBase
             Assert.Equal(2, Width(tank));
             Assert.Same(tank, Utils.GetSprite("ModUnits/tank"));
             Assert.Equal(3, Utils.GetTexture("ModUnits", "gun").width);
+            // A sprite after a texture of the same path, then a texture after that sprite.
+            Assert.Equal(3, Width(Utils.GetSprite("ModUnits", "gun")));
+            Assert.Equal(3, Utils.GetTexture("ModUnits/gun").width);
             Assert.Equal(1, Width(SpriteManager.Instance.GetSprite("ModUnits/shield", false)));
         }
 

@@ -17,8 +17,7 @@ namespace MobileBase
         [Fact]
         public void RangesGiveTheValueAtOrBelowAKeyAndBlendToTheNext()
         {
-            // GetValue can't build a generic class by its name, so the game builds these directly.
-            var speed = new RangeDefintions<float>(Config.GetChild("speed"));
+            var speed = Config.GetValue<RangeDefintions<float>>("speed");
             Assert.Equal((1f, 3f, 3f, 2f, 0f), (speed.GetValue(-5), speed.GetValue(10), speed.GetValue(19.9f), speed.GetValue(35), speed.GetValue(99)));
             Assert.Equal((3f, 3.5f, 1f, 0f), (speed.GetInbetweenFloat(10), speed.GetInbetweenFloat(15), speed.GetInbetweenFloat(35), speed.GetInbetweenFloat(99)));
             Assert.Equal(1f, speed.GetInbetweenFloat(-5));
