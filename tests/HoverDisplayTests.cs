@@ -98,6 +98,15 @@ namespace MobileBase
             var button = Part<Button>(w[4], "button");
             button.onClick.Invoke();
             Assert.Equal(("Hire", false, 1), (Text(w[4]), button.interactable, clicks));
+            // Two buttons made from one prefab each run their own action; the prefab runs none.
+            string clicked = null;
+            var train = Utils.InstantiateChild(w[4], null);
+            var demolish = Utils.InstantiateChild(w[4], null);
+            train.Initialize(new DisplayBuilderWidgetButton.InitData { onClick = () => clicked += "train" });
+            demolish.Initialize(new DisplayBuilderWidgetButton.InitData { onClick = () => clicked += "demolish" });
+            Part<Button>(train, "button").onClick.Invoke();
+            button.onClick.Invoke();
+            Assert.Equal(("train", 2), (clicked, clicks));
             // Width 100 shows 1920x1080 at height 56.25, and a 640x480 video at height 75.
             Assert.Equal(56.25f, Part<LayoutElement>(w[5], "layoutElement").preferredHeight);
             var player = Part<VideoPlayer>(w[6], "videoPlayer");

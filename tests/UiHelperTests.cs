@@ -34,7 +34,7 @@ namespace MobileBase
             line.Width = 10;
             var vh = line.FillVertices();
             // Ends pushed out by 10/2.5 along the line, sides by 10/2 across it.
-            Assert.Equal(new[] { new Vector3(-54, 5), new Vector3(-54, -5), new Vector3(54, 5), new Vector3(54, -5) }, vh.Vertices.Select(v => v.position));
+            Assert.Equal(new[] { new Vector3(-54, 5, 0), new Vector3(-54, -5, 0), new Vector3(54, 5, 0), new Vector3(54, -5, 0) }, vh.Vertices.Select(v => v.position));
             Assert.Equal(new[] { 0, 1, 3, 3, 2, 0 }, vh.Indices);
         }
 
@@ -111,13 +111,13 @@ namespace MobileBase
         {
             var rect = (RectTransform)Ui("Hover").transform;
             rect.sizeDelta = new Vector2(200, 100);
-            Input.mousePosition = new Vector3(100, 500);
+            Input.mousePosition = new Vector3(100, 500, 0);
             Utils.SetHoverPosition(rect);
-            Assert.Equal((new Vector3(110, 490), new Vector2(0, 1)), (rect.position, rect.pivot));
+            Assert.Equal((new Vector3(110, 490, 0), new Vector2(0, 1)), (rect.position, rect.pivot));
             // Near the bottom right it flips left of the mouse and rises to keep 20 px below it.
-            Input.mousePosition = new Vector3(1900, 50);
+            Input.mousePosition = new Vector3(1900, 50, 0);
             Utils.SetHoverPosition(rect);
-            Assert.Equal((new Vector3(1890, 40), 1f), (rect.position, rect.pivot.x));
+            Assert.Equal((new Vector3(1890, 40, 0), 1f), (rect.position, rect.pivot.x));
             Assert.Equal(0.2f, rect.pivot.y, 5);
         }
 
@@ -125,16 +125,16 @@ namespace MobileBase
         public void PrefabHelpersPlaceCopiesUnderTheParent()
         {
             var parent = Ui("Parent");
-            parent.transform.position = new Vector3(100, 0);
+            parent.transform.position = new Vector3(100, 0, 0);
             parent.transform.localScale = new Vector3(2, 2, 2);
             var prefab = Ui("Prefab");
-            prefab.transform.localPosition = new Vector3(10, 0);
+            prefab.transform.localPosition = new Vector3(10, 0, 0);
             prefab.transform.localScale = new Vector3(3, 3, 3);
             var child = Utils.InstantiateChild(prefab, parent.transform);
             Assert.Equal((parent.transform, Vector3.zero, new Vector3(3, 3, 3)), (child.transform.parent, child.transform.localPosition, child.transform.localScale));
             // A slab keeps its world position and gets scale one.
             var slab = Utils.AddSlab(parent.transform, prefab.transform);
-            Assert.Equal((new Vector3(10, 0), Vector3.one), (slab.position, slab.localScale));
+            Assert.Equal((new Vector3(10, 0, 0), Vector3.one), (slab.position, slab.localScale));
 
             var prefabRect = (RectTransform)prefab.transform;
             prefabRect.anchorMin = new Vector2(0, 1);

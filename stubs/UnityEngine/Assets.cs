@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's assets (UnityEngine: Resources, TextAsset, Texture, Texture2D,
-// ImageConversion, RenderTexture, Sprite, Mesh, Material, Shader, Graphics, GL). Unity cannot run here:
-// resources are files in one folder on disk, images are decoded with StbImageSharp, and there is no
-// renderer (Graphics, GL, Material and Shader hold values and draw nothing).
+// ImageConversion, RenderTexture, Sprite, Mesh, Material, Shader, Graphics, GL; UnityEngine.Rendering).
+// Unity cannot run here: resources are files in one folder on disk, images are decoded with
+// StbImageSharp, and there is no renderer (Graphics, GL, Material and Shader draw nothing).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -201,9 +201,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Material(Shader shader) => this.shader = shader;
-
-        public Shader shader { get; }
+        public Material(Shader shader) { }
     }
 
     public static class Graphics
@@ -222,9 +220,5 @@ namespace UnityEngine.Rendering
     /// <summary>
     /// src only imports this namespace; this type lets it exist.
     /// </summary>
-    public enum IndexFormat
-    {
-        UInt16 = 0,
-        UInt32 = 1,
-    }
+    public enum IndexFormat { }
 }

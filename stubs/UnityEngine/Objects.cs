@@ -35,7 +35,8 @@ namespace UnityEngine
 
         /// <summary>
         /// A game object is copied with its components and children; references among them are
-        /// pointed at the copies. A component is copied with its game object.
+        /// pointed at the copies, and each copy gets its own events. A component is copied with its
+        /// game object.
         /// </summary>
         public static T Instantiate<T>(T original) where T : Object
         {
@@ -44,13 +45,7 @@ namespace UnityEngine
                 var map = GameObject.Clone(component.gameObject);
                 return (T)map[component];
             }
-            if (original is GameObject obj)
-            {
-                return (T)(Object)GameObject.Clone(obj)[obj];
-            }
-            var copy = (T)original.MemberwiseClone();
-            copy.name = original.name + "(Clone)";
-            return copy;
+            return (T)GameObject.Clone((GameObject)(Object)original)[original];
         }
 
         public static bool operator ==(Object a, Object b)
@@ -144,7 +139,9 @@ namespace UnityEngine
                 {
                     foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (field.GetValue(copy) is Object value && map.TryGetValue(value, out var mapped)) field.SetValue(copy, mapped);
+                        object value = field.GetValue(copy);
+                        if (value is Events.UnityEventBase) field.SetValue(copy, Activator.CreateInstance(value.GetType()));
+                        else if (value is Object obj && map.TryGetValue(obj, out var mapped)) field.SetValue(copy, mapped);
                     }
                 }
             }
@@ -334,10 +331,9 @@ namespace UnityEngine
     public static class RectTransformUtility
     {
         /// <summary>
-        /// Without a camera (an overlay canvas) world space is screen space.
+        /// No renderer: world space is screen space, with or without a camera.
         /// </summary>
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) =>
-            cam is null ? worldPoint : cam.WorldToScreenPoint(worldPoint);
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => worldPoint;
     }
 
     public class Behaviour : Component
@@ -373,8 +369,6 @@ namespace UnityEngine
         public int pixelHeight = 1080;
 
         public static Camera main => mainCamera != null ? mainCamera : mainCamera = new GameObject("Main Camera").AddComponent<Camera>();
-
-        public Vector3 WorldToScreenPoint(Vector3 position) => position;
 
         public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
     }

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine's player loop and runtime services (UnityEngine: Coroutine,
 // YieldInstruction, WaitForEndOfFrame, SerializeField, Debug, Time, Input, KeyCode,
-// PlayerPrefs). Unity cannot run here: a host (a test, the example) advances frames with EngineLoop.Step.
+// PlayerPrefs; UnityEngine.SceneManagement: SceneManager, Scene, LoadSceneMode;
+// UnityEngine.Serialization). Unity cannot run here: a host (a test, the example) advances frames with
+// EngineLoop.Step.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -138,20 +140,18 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         LeftControl = 306,
     }
 
     /// <summary>
-    /// No device: plain values a host sets.
+    /// No device: plain values a host sets, and no key held.
     /// </summary>
     public static class Input
     {
-        public static readonly HashSet<KeyCode> heldKeys = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
         public static bool anyKeyDown;
 
-        public static bool GetKey(KeyCode key) => heldKeys.Contains(key);
+        public static bool GetKey(KeyCode key) => false;
     }
 
     /// <summary>
@@ -172,7 +172,6 @@ namespace UnityEngine.SceneManagement
     public enum LoadSceneMode
     {
         Single,
-        Additive,
     }
 
     public struct Scene { }

@@ -11,9 +11,13 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public class UnityEvent
+    /// <summary>
+    /// An instantiated copy gets a new event of its own, as the engine copies no runtime listeners.
+    /// </summary>
+    public abstract class UnityEventBase { }
+
+    public class UnityEvent : UnityEventBase
     {
         private readonly List<UnityAction> listeners = new List<UnityAction>();
 
@@ -22,7 +26,7 @@ namespace UnityEngine.Events
         public void Invoke() => listeners.ToList().ForEach(l => l());
     }
 
-    public class UnityEvent<T0>
+    public class UnityEvent<T0> : UnityEventBase
     {
         private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
@@ -127,8 +131,7 @@ namespace UnityEngine.UI
     {
         public enum Type
         {
-            Simple,
-            Sliced,
+            Sliced = 1,
         }
 
         public Sprite sprite;

@@ -5,7 +5,6 @@ namespace UnityEngine.Video
     public enum VideoSource
     {
         VideoClip = 0,
-        Url = 1,
     }
 
     public class VideoClip : Object
