@@ -98,7 +98,7 @@ namespace MobileBase
             var button = Part<Button>(w[4], "button");
             button.onClick.Invoke();
             Assert.Equal(("Hire", false, 1), (Text(w[4]), button.interactable, clicks));
-            // Two buttons made from one prefab each run their own action; the prefab runs none.
+            // Two buttons made from one prefab each run their own action; the prefab keeps its own.
             string clicked = null;
             var train = Utils.InstantiateChild(w[4], null);
             var demolish = Utils.InstantiateChild(w[4], null);
