@@ -60,9 +60,9 @@ namespace Infrastructure
             {
                 if (hasModOptionDict[reqPath])
                 {
-                    // Only Sprite requests reuse a cached sprite. Other types, and a Sprite after a
-                    // texture of the same path, fall through and reload from the mod folder.
-                    if (typeof(T) == typeof(Sprite) && externalSpritesDict[reqPath] is T cached)
+                    // A cached object of the requested type is reused. A Sprite after a texture of
+                    // the same path, or the reverse, falls through and reloads from the mod folder.
+                    if (externalSpritesDict[reqPath] is T cached)
                     {
                         return cached;
                     }

@@ -98,6 +98,8 @@ namespace Infrastructure
 
             Mesh resultMesh = new Mesh
             {
+                // Set before the vertices: 16-bit indices reach only 65535 vertices.
+                indexFormat = vertices.Length > ushort.MaxValue ? IndexFormat.UInt32 : IndexFormat.UInt16,
                 vertices = vertices,
                 triangles = indices, //specify the triangles as the indices
                 uv = UVs,

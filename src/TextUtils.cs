@@ -191,7 +191,7 @@ public static class TextUtils
 		{
 			return (number / 1000f).ToString("0.#") + "K";
 		}
-		if (number < 100000f)
+		if (number < 1000000f)
 		{
 			return (number / 1000f).ToString("0") + "K";
 		}

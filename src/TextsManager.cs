@@ -118,7 +118,7 @@ namespace Infrastructure
             var name = names.GetRandomElement();
             if (!(name is string))
             {
-                Utils.LogException("Selected from pool " + poolName + " is not a string but a " + name.GetType().Name);
+                Utils.LogException("Selected from pool " + poolName + " is not a string but a " + name?.GetType().Name);
                 return "NoName";
             }
             return name as string;

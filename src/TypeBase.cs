@@ -161,8 +161,8 @@ namespace Infrastructure
                 {
                     Debug.LogException(ex);
                     Debug.LogErrorFormat("Error instantiating object of type: {0} from base type {1} with id {2}", type, GetType().ToString(), key);
-                    // When instantiation throws, this instance is returned without LoadFromConfig,
-                    // so Tags, TypeComponents and componentsConfigs stay null.
+                    // As above, this instance is loaded as the fallback.
+                    LoadFromConfig();
                     return this;
                 }
             }

@@ -31,8 +31,18 @@ namespace Infrastructure
                 // A null placeholder marks the key as being built, so a reentrant request for the
                 // same key is detected as circular.
                 entriesByKey[key] = null;
-                var obj = CreateNewByKey<T>(key);
-                entriesByKey[key] = obj;
+                T obj = null;
+                try
+                {
+                    obj = CreateNewByKey<T>(key);
+                    entriesByKey[key] = obj;
+                }
+                finally
+                {
+                    // A build that throws or gives null drops the placeholder, so a later request
+                    // builds the key again instead of reporting a circular construction.
+                    if (obj == null) entriesByKey.Remove(key);
+                }
                 return obj;
             }
             else

@@ -480,9 +480,9 @@ namespace Infrastructure
             if (!CheckHasEnough(have, need)) return false;
             foreach (var kvp in need)
             {
-                // Zero entries are skipped, so keys that are absent from have are never touched.
+                // Zero entries are skipped. A negative need adds to have, also for a key it lacks.
                 if (kvp.Value == 0) continue;
-                have[kvp.Key] -= kvp.Value;
+                have[kvp.Key] = have.GetOrDefault(kvp.Key) - kvp.Value;
             }
             return true;
         }

@@ -100,8 +100,9 @@ namespace Infrastructure
         private void ErrorPlayingVideo(VideoPlayer source, string message)
         {
             Utils.LogException("Error Playing Video: " + message);
-            // This can run nextAction once here and again when the loop in Start ends.
+            // Destroying the object ends the loop in Start, so nextAction runs only here.
             instanceParams.nextAction?.Invoke();
+            Destroy(gameObject);
         }
     }
 }

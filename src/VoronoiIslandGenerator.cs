@@ -105,7 +105,7 @@ namespace Infrastructure
         /// <summary>
         /// Runs as a coroutine and yields once per island placed. Each iteration builds fresh guide
         /// Voronoi maps at the configured resolutions and places islands until the guides run out
-        /// or the island cap is passed.
+        /// or the island cap is reached.
         /// </summary>
         public IEnumerator CreateIslands()
         {
@@ -200,9 +200,8 @@ namespace Infrastructure
                 yield return null;
 
                 currentIslandId++;
-                // The post-decrement check lets maxIslands + 1 islands be placed. For maxIslands =
-                // 3, islands are placed until the counter drops below zero after the fourth.
-                if (--maxIslands < 0) break;
+                // Stops once maxIslands islands are placed; the first is placed even for 0.
+                if (--maxIslands <= 0) break;
             }
         }
 
@@ -271,9 +270,7 @@ namespace Infrastructure
                             int neigborQuadX = x + selectedQuad.x;
                             int neigborQuadY = y + selectedQuad.y;
 
-                            // The lower bounds are strict, so neighbours in row 0 or column 0 are
-                            // never designated by this step.
-                            if (neigborQuadX > 0 && neigborQuadX < baseQuadCount.x && neigborQuadY > 0 && neigborQuadY < baseQuadCount.y)
+                            if (neigborQuadX >= 0 && neigborQuadX < baseQuadCount.x && neigborQuadY >= 0 && neigborQuadY < baseQuadCount.y)
                             {
                                 isBaseQuadDesignated[neigborQuadX, neigborQuadY] = true;
                                 // A blocked neighbour is changed to -1, which separates it from

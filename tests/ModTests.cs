@@ -137,7 +137,9 @@ namespace MobileBase
             Assert.Equal(3, Utils.GetTexture("ModUnits", "gun").width);
             // A sprite after a texture of the same path, then a texture after that sprite.
             Assert.Equal(3, Width(Utils.GetSprite("ModUnits", "gun")));
-            Assert.Equal(3, Utils.GetTexture("ModUnits/gun").width);
+            var gun = Utils.GetTexture("ModUnits/gun");
+            Assert.Equal(3, gun.width);
+            Assert.Same(gun, Utils.GetTexture("ModUnits", "gun"));
             Assert.Equal(1, Width(SpriteManager.Instance.GetSprite("ModUnits/shield", false)));
         }
 

@@ -43,7 +43,7 @@ namespace MobileBase
         }
 
         [Fact]
-        public void VideoSceneContinuesWhenTheClipEndsOrAtOnceWithoutOne()
+        public void VideoSceneContinuesOnceWhenTheClipEndsOrFailsOrIsMissing()
         {
             Resources.Add("Videos/Transition/intro", new VideoClip { width = 4, height = 4 });
             SceneManager.sceneLoaded += MakeVideoScene;
@@ -61,6 +61,12 @@ namespace MobileBase
             EngineLoop.Step();
             Assert.Equal(11, runs);
 
+            // A clip that fails to play continues once, from the error.
+            Resources.Add("Videos/Transition/broken", new VideoClip());
+            VideoSceneScript.CreateTransition("broken", () => runs += 100);
+            Assert.Contains("Error Playing Video", ConfigTests.CaptureLog(() => EngineLoop.Step(3)));
+            Assert.Equal(111, runs);
+
             // Loaded without params, the scene logs and stays idle.
             var log = new StringWriter();
             var console = Console.Out;
@@ -69,7 +75,7 @@ namespace MobileBase
             Console.SetOut(console);
             EngineLoop.Step(3);
             Assert.Contains("Loaded video scene with no static params", log.ToString());
-            Assert.Equal((11, true), (runs, video.activeSelf));
+            Assert.Equal((111, true), (runs, video.activeSelf));
         }
 
         [Fact]

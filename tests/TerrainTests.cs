@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Infrastructure;
 using UnityEngine;
+using UnityEngine.Rendering;
 using Xunit;
 
 namespace MobileBase
@@ -36,6 +37,10 @@ namespace MobileBase
             }
             Random.InitState(4);
             Assert.Equal(mesh.uv, TerrainMeshGenerator.GenerateMeshFromTerrainGrid(grid, 1, new GridPosition(3, 2)).uv);
+
+            // 128 by 128 tiles give 65536 vertices, one more than 16-bit indices reach.
+            var large = TerrainMeshGenerator.GenerateMeshFromTerrainGrid(new int[129, 129], 4, new GridPosition(1, 1));
+            Assert.Equal((IndexFormat.UInt16, IndexFormat.UInt32), (mesh.indexFormat, large.indexFormat));
         }
 
         [Fact]

@@ -119,13 +119,15 @@ namespace MobileBase
         }
 
         [Fact]
-        public void UnknownComponentClassesAreLoggedAndSkipped()
+        public void UnknownTypeAndComponentClassesAreLoggedAndSkipped()
         {
             var types = Setup(new TypeIdsManagerState());
             UnitType ghost = null;
             var log = ConfigTests.CaptureLog(() => ghost = types.GetByKey<UnitType>("ghost"));
             Assert.Contains("MobileBase.NoSuchComponent,", log);
             Assert.Contains("MobileBase.NoSuchTypeComponent,", log);
+            // The unknown type class falls back to a loaded UnitType.
+            Assert.Contains("Error instantiating object of type: MobileBase.NoSuchUnitType", log);
             Assert.Empty(ghost.componentsConfigs);
             Assert.Empty(ghost.TypeComponents.GetComponents());
         }

@@ -187,6 +187,7 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
+        public Rendering.IndexFormat indexFormat;
         public Vector3[] vertices;
         public int[] triangles;
         public Vector2[] uv;
@@ -218,7 +219,11 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     /// <summary>
-    /// src only imports this namespace; this type lets it exist.
+    /// The width of a mesh's vertex indices; 16 bits reach 65535 vertices.
     /// </summary>
-    public enum IndexFormat { }
+    public enum IndexFormat
+    {
+        UInt16 = 0,
+        UInt32 = 1,
+    }
 }

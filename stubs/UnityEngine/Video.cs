@@ -1,5 +1,6 @@
 // Stand-in for Unity's video player (UnityEngine.Video). There is no decoder here: a clip holds its
-// size, and a player that plays it is prepared at once and has nothing left to play.
+// size, and a player that plays it is prepared at once and has nothing left to play; a clip of no
+// size reports an error.
 namespace UnityEngine.Video
 {
     public enum VideoSource
@@ -31,6 +32,7 @@ namespace UnityEngine.Video
         {
             isPrepared = clip != null;
             if (!isPrepared) errorReceived?.Invoke(this, "No clip to play");
+            else if (clip.width == 0 || clip.height == 0) errorReceived?.Invoke(this, "The clip has no frames");
         }
     }
 }
