@@ -164,8 +164,7 @@ namespace Infrastructure
         }
         public void DebugPrint()
         {
-            string[] childNames = ChildNames;
-            foreach (string key in childNames)
+            foreach (string key in ChildNames)
             {
                 object node = GetNodeInPath(key);
                 if (node is ConfigEntity)
@@ -180,7 +179,7 @@ namespace Infrastructure
         }
         private Dictionary<string, object> CalculateNodes()
         {
-            Dictionary<string, object> settings = new Dictionary<string, object>();
+            Dictionary<string, object> nodes = new Dictionary<string, object>();
             // The root has an empty path, so child paths do not start with a dot.
             string dotConfigPath = ConfigPath == "" ? "" : ConfigPath + ".";
 
@@ -197,25 +196,25 @@ namespace Infrastructure
                     if (curValue == null)
                     {
                         childEntries.Remove(curPath);
-                        settings.Remove(curPath);
+                        nodes.Remove(curPath);
                     }
                     else if (curValue is List<List<KeyValuePair<string, object>>>)
                     {
-                        List<List<KeyValuePair<string, object>>> x = curValue as List<List<KeyValuePair<string, object>>>;
+                        List<List<KeyValuePair<string, object>>> items = curValue as List<List<KeyValuePair<string, object>>>;
 
                         List<ConfigEntity> subEntities = new List<ConfigEntity>();
-                        for (int i = 0; i < x.Count; i++)
+                        for (int i = 0; i < items.Count; i++)
                         {
-                            List<KeyValuePair<string, object>> entries = x[i];
+                            List<KeyValuePair<string, object>> entries = items[i];
                             // List items get keys such as "units[0]", "units[1]" in their path.
-                            string key1 = string.Format("{0}[{1}]", curPath, i);
-                            ConfigEntity subEntity = new ConfigEntity(root, key1, dotConfigPath + key1, entries);
+                            string itemKey = string.Format("{0}[{1}]", curPath, i);
+                            ConfigEntity subEntity = new ConfigEntity(root, itemKey, dotConfigPath + itemKey, entries);
                             subEntities.Add(subEntity);
                         }
-                        settings[curPath] = subEntities;
+                        nodes[curPath] = subEntities;
                     }
                     else
-                        settings[curPath] = curValue;
+                        nodes[curPath] = curValue;
                 }
                 else
                 {
@@ -230,10 +229,9 @@ namespace Infrastructure
             // the same first segment.
             foreach (string childNodeName in childEntries.Keys)
             {
-                string key1 = childNodeName;
-                settings[key1] = new ConfigEntity(root, key1, dotConfigPath + key1, childEntries[key1]);
+                nodes[childNodeName] = new ConfigEntity(root, childNodeName, dotConfigPath + childNodeName, childEntries[childNodeName]);
             }
-            return settings;
+            return nodes;
         }
         private object GetNodeInPath(string key)
         {

@@ -74,10 +74,10 @@ namespace Infrastructure
         {
             if (!config.HasChild(key))
                 return defaultValue;
-            List<object> l = config.GetValueOrDefault<List<object>>(key, new List<object>());
-            T[] ret = new T[l.Count];
-            for (int i = 0; i < l.Count; i++)
-                ret[i] = ParseConfigValue<T>(l[i]);
+            List<object> items = config.GetValueOrDefault<List<object>>(key, new List<object>());
+            T[] ret = new T[items.Count];
+            for (int i = 0; i < items.Count; i++)
+                ret[i] = ParseConfigValue<T>(items[i]);
             return ret;
         }
         public static T ParseConfigValue<T>(ConfigEntity config, string key)
@@ -199,7 +199,7 @@ namespace Infrastructure
             float x = 0, y = 0;
             if (splittedPos.Length != 2 || !Utils.TryParseFloat(splittedPos[0], out x) || !Utils.TryParseFloat(splittedPos[1], out y))
             {
-                Debug.LogException(new LoggedException("Can't parse GridPosition str: " + valueStr));
+                Debug.LogException(new LoggedException("Can't parse WorldPosition str: " + valueStr));
                 return null;
             }
             return new WorldPosition(x, y);
@@ -292,8 +292,8 @@ namespace Infrastructure
         {
             if (config.HasPath(key))
                 return config.GetValue<int>(key);
-            // Relative values are rounded to the nearest int after scaling, e.g. 0.25 × 10 gives 3
-            // (2.5 rounds to even, so 2).
+            // Relative values are rounded to the nearest int after scaling, e.g. 0.25 × 10 gives 2
+            // (2.5 rounds to even).
             if (config.HasPath(key + "-rel"))
                 return Mathf.RoundToInt(config.GetValue<float>(key + "-rel") * mul);
             return defaultValue;

@@ -125,17 +125,17 @@ namespace Infrastructure
         /// </summary>
         public static bool EqualsUnordered<T>(this IEnumerable<T> container, IEnumerable<T> other)
         {
-            var container2 = new HashSet<T>(container);
-            var other2 = new HashSet<T>(other);
+            var containerSet = new HashSet<T>(container);
+            var otherSet = new HashSet<T>(other);
 
-            foreach (var elem in container2)
+            foreach (var elem in containerSet)
             {
-                if (!other2.Contains(elem)) return false;
+                if (!otherSet.Contains(elem)) return false;
             }
 
-            foreach (var elem in other2)
+            foreach (var elem in otherSet)
             {
-                if (!container2.Contains(elem)) return false;
+                if (!containerSet.Contains(elem)) return false;
             }
 
             return true;
@@ -556,9 +556,9 @@ namespace Infrastructure
         public static bool RemoveInnerAndDeleteIfEmpty<TKey, TInnerKey, TValue>(this Dictionary<TKey, Dictionary<TInnerKey, TValue>> dict, TKey dictKey, TInnerKey innerKey)
         {
             if (!dict.ContainsKey(dictKey)) return false;
-            var dict2 = dict[dictKey];
-            dict2.Remove(innerKey);
-            if (dict2.Count == 0)
+            var innerDict = dict[dictKey];
+            innerDict.Remove(innerKey);
+            if (innerDict.Count == 0)
             {
                 dict.Remove(dictKey);
                 return true;
@@ -599,15 +599,15 @@ namespace Infrastructure
         
         /// <summary>
         /// Interpolates from minFrom toward minTo by the fraction that GetInBetweenValue returns.
-        /// maxFrom is not used.
+        /// matchingKey is not used.
         /// </summary>
         public static float GetInbetweenFloat(this Infrastructure.RangeDefintions<float> rd, float val)
         {
             float inbetween;
             float minFrom;
             float minTo;
-            float maxFrom;
-            rd.GetInBetweenValue(val, out inbetween, out minFrom, out minTo, out maxFrom);
+            float matchingKey;
+            rd.GetInBetweenValue(val, out inbetween, out minFrom, out minTo, out matchingKey);
             return minFrom + inbetween * (minTo - minFrom);
         }
         
@@ -616,8 +616,8 @@ namespace Infrastructure
             float inbetween;
             RangeValue minFrom;
             RangeValue minTo;
-            float maxFrom;
-            rd.GetInBetweenValue(val, out inbetween, out minFrom, out minTo, out maxFrom);
+            float matchingKey;
+            rd.GetInBetweenValue(val, out inbetween, out minFrom, out minTo, out matchingKey);
             return new RangeValue(
                 Mathf.Lerp(minFrom.min, minTo.min, inbetween),
                 Mathf.Lerp(minFrom.max, minTo.max, inbetween)
@@ -633,8 +633,8 @@ namespace Infrastructure
             float inbetween;
             int minFrom;
             int minTo;
-            float maxFrom;
-            rd.GetInBetweenValue(val, out inbetween, out minFrom, out minTo, out maxFrom);
+            float matchingKey;
+            rd.GetInBetweenValue(val, out inbetween, out minFrom, out minTo, out matchingKey);
             return minFrom + inbetween * (minTo - minFrom);
         }
 

@@ -49,55 +49,53 @@ public class JsonConfigParser
 		{
 			Utils.LogException("parsedJson is null: " + parents);
 		}
-		_ = parsedJson["~ORDER~"];
 		foreach (string item in parsedJson["~ORDER~"] as List<string>)
 		{
-			object obj = parsedJson[item];
-			string text = parents;
-			if (!string.IsNullOrEmpty(text))
+			object value = parsedJson[item];
+			string path = parents;
+			if (!string.IsNullOrEmpty(path))
 			{
-				text += ".";
+				path += ".";
 			}
-			string text2 = item;
+			string key = item;
 			// A "~!" prefix is removed, and the key is first reported with a null value before its
 			// real value.
-			if (text2.StartsWith("~!"))
+			if (key.StartsWith("~!"))
 			{
-				text2 = text2.Substring(2);
-				action.Invoke(text + text2, null);
+				key = key.Substring(2);
+				action.Invoke(path + key, null);
 			}
-			text += text2;
-			if (obj is Dictionary<string, object>)
+			path += key;
+			if (value is Dictionary<string, object>)
 			{
-				IterateJson((Dictionary<string, object>)obj, action, text);
+				IterateJson((Dictionary<string, object>)value, action, path);
 				continue;
 			}
 			// Scalars, empty lists and lists whose first item is not an object go out as plain
 			// values.
-			if (!(obj is List<object> list) || list.Count <= 0 || !(list[0] is Dictionary<string, object>))
+			if (!(value is List<object> items) || items.Count <= 0 || !(items[0] is Dictionary<string, object>))
 			{
-				action.Invoke(text, obj);
+				action.Invoke(path, value);
 				continue;
 			}
 			// Each object in a list becomes its own entry list with paths relative to that object;
 			// non-object items are logged and dropped.
-			List<List<KeyValuePair<string, object>>> list2 = new List<List<KeyValuePair<string, object>>>();
-			List<object> list3 = obj as List<object>;
-			for (int i = 0; i < list3.Count; i++)
+			List<List<KeyValuePair<string, object>>> subEntities = new List<List<KeyValuePair<string, object>>>();
+			for (int i = 0; i < items.Count; i++)
 			{
-				if (!(list3[i] is Dictionary<string, object> parsedJson2))
+				if (!(items[i] is Dictionary<string, object> subJson))
 				{
-					Debug.LogException(new LoggedException("Config error - list of json objects has a non-object value: {0}[{1}]", new object[2] { text, i }));
+					Debug.LogException(new LoggedException("Config error - list of json objects has a non-object value: {0}[{1}]", new object[2] { path, i }));
 					continue;
 				}
 				List<KeyValuePair<string, object>> subEntityEntries = new List<KeyValuePair<string, object>>();
-				IterateJson(parsedJson2, delegate(string subEntityKey, object subEntityVal)
+				IterateJson(subJson, delegate(string subEntityKey, object subEntityVal)
 				{
 					subEntityEntries.Add(new KeyValuePair<string, object>(subEntityKey, subEntityVal));
 				});
-				list2.Add(subEntityEntries);
+				subEntities.Add(subEntityEntries);
 			}
-			action.Invoke(text, list2);
+			action.Invoke(path, subEntities);
 		}
 	}
 }

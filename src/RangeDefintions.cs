@@ -31,60 +31,60 @@ public class RangeDefintions<T> : ICreateFromConfig
 	/// </summary>
 	public List<KeyValuePair<RangeValue, T>> GetAllRanges(float min, float max)
 	{
-		List<KeyValuePair<RangeValue, T>> list = new List<KeyValuePair<RangeValue, T>>();
-		float num = max;
-		foreach (Node item in GetAllNodes().Reverse())
+		List<KeyValuePair<RangeValue, T>> ranges = new List<KeyValuePair<RangeValue, T>>();
+		float upper = max;
+		foreach (Node node in GetAllNodes().Reverse())
 		{
-			if (item.key > max)
+			if (node.key > max)
 			{
 				continue;
 			}
-			list.Add(new KeyValuePair<RangeValue, T>(new RangeValue(item.key, num), item.val));
-			num = item.key;
-			if (item.key <= min)
+			ranges.Add(new KeyValuePair<RangeValue, T>(new RangeValue(node.key, upper), node.val));
+			upper = node.key;
+			if (node.key <= min)
 			{
 				break;
 			}
 		}
-		list.Reverse();
+		ranges.Reverse();
 		// The first range is clamped to min, because the leaf that covers min may start below it.
-		list[0].Key.min = min;
-		return list;
+		ranges[0].Key.min = min;
+		return ranges;
 	}
 
 	public IEnumerable<Node> GetAllNodes()
 	{
-		List<Node> list = new List<Node>();
-		GetAllNodesRecursive(root, list);
-		return list;
+		List<Node> nodes = new List<Node>();
+		GetAllNodesRecursive(root, nodes);
+		return nodes;
 	}
 
 	/// <summary>
 	/// Leaves always have both children null, so checking lowerNode alone is enough.
 	/// </summary>
-	private void GetAllNodesRecursive(Node node, List<Node> list)
+	private void GetAllNodesRecursive(Node node, List<Node> nodes)
 	{
 		if (node.lowerNode == null)
 		{
-			list.Add(node);
+			nodes.Add(node);
 			return;
 		}
-		GetAllNodesRecursive(node.lowerNode, list);
-		GetAllNodesRecursive(node.higherEqualNode, list);
+		GetAllNodesRecursive(node.lowerNode, nodes);
+		GetAllNodesRecursive(node.higherEqualNode, nodes);
 	}
 
 	public RangeDefintions(ConfigEntity config)
 	{
-		KeyValuePair<float, T>[] array = (from x in ConfigUtils.ParseDictionarySpecificKey<float, T>(config).OrderBy((KeyValuePair<float, T> x) => x.Key)
+		KeyValuePair<float, T>[] sorted = (from x in ConfigUtils.ParseDictionarySpecificKey<float, T>(config).OrderBy((KeyValuePair<float, T> x) => x.Key)
 			select x).ToArray();
-		root = BuildTree(array, 0, array.Length);
+		root = BuildTree(sorted, 0, sorted.Length);
 	}
 
 	public RangeDefintions(ConfigEntity config, System.Func<object, string, T> entityParser)
 	{
-		KeyValuePair<float, T>[] array = (from x in ConfigUtils.ParseDictionary(config, null, entityParser).ToDictionary((KeyValuePair<string, T> x) => x.Key.ParseFloat(), (KeyValuePair<string, T> x) => x.Value).OrderBy((KeyValuePair<float, T> x) => x.Key)
+		KeyValuePair<float, T>[] sorted = (from x in ConfigUtils.ParseDictionary(config, null, entityParser).ToDictionary((KeyValuePair<string, T> x) => x.Key.ParseFloat(), (KeyValuePair<string, T> x) => x.Value).OrderBy((KeyValuePair<float, T> x) => x.Key)
 			select x).ToArray();
-		root = BuildTree(array, 0, array.Length);
+		root = BuildTree(sorted, 0, sorted.Length);
 	}
 
 	public T GetValue(float key)
@@ -123,20 +123,20 @@ public class RangeDefintions<T> : ICreateFromConfig
 		}
 		// The second walk finds the smallest leaf key at or above wantedKey, using maxKey of each
 		// lower subtree.
-		Node node2 = root;
-		while (node2.lowerNode != null)
+		Node nextNode = root;
+		while (nextNode.lowerNode != null)
 		{
-			node2 = ((!(wantedKey > node2.lowerNode.maxKey)) ? node2.lowerNode : node2.higherEqualNode);
+			nextNode = ((!(wantedKey > nextNode.lowerNode.maxKey)) ? nextNode.lowerNode : nextNode.higherEqualNode);
 		}
-		nextVal = node2.val;
-		if (node == node2)
+		nextVal = nextNode.val;
+		if (node == nextNode)
 		{
 			progressToNext = 0f;
 		}
 		else
 		{
 			// Example: with keys 10 and 20 and wanted key 15, progress is 0.5.
-			progressToNext = (wantedKey - node.key) / (node2.key - node.key);
+			progressToNext = (wantedKey - node.key) / (nextNode.key - node.key);
 		}
 	}
 
@@ -160,14 +160,14 @@ public class RangeDefintions<T> : ICreateFromConfig
 				val = array[sectionStartIndex].Value
 			};
 		}
-		int num = sectionSize / 2;
-		int sectionSize2 = sectionSize - num;
+		int lowerSize = sectionSize / 2;
+		int higherSize = sectionSize - lowerSize;
 		return new Node
 		{
-			key = array[sectionStartIndex + num].Key,
+			key = array[sectionStartIndex + lowerSize].Key,
 			maxKey = array[sectionStartIndex + sectionSize - 1].Key,
-			lowerNode = BuildTree(array, sectionStartIndex, num),
-			higherEqualNode = BuildTree(array, sectionStartIndex + num, sectionSize2)
+			lowerNode = BuildTree(array, sectionStartIndex, lowerSize),
+			higherEqualNode = BuildTree(array, sectionStartIndex + lowerSize, higherSize)
 		};
 	}
 }

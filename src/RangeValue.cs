@@ -33,9 +33,9 @@ public class RangeValue
 	/// </summary>
 	public RangeValue(string val)
 	{
-		string[] array = val.Split(',');
-		min = array[0].ParseFloat();
-		max = ((array.Length > 1) ? array[1].ParseFloat() : min);
+		string[] parts = val.Split(',');
+		min = parts[0].ParseFloat();
+		max = ((parts.Length > 1) ? parts[1].ParseFloat() : min);
 		single = Utils.FloatEqual(min, max);
 	}
 

@@ -35,15 +35,15 @@ public class StepGrowingValue : ICreateFromConfig
 	public StepGrowingValue(ConfigEntity config)
 	{
 		nodes = new List<Node>();
-		List<KeyValuePair<int, float>> list = (from x in ConfigUtils.ParseDictionarySpecificKey<int, float>(config, null).OrderBy((KeyValuePair<int, float> x) => x.Key)
+		List<KeyValuePair<int, float>> steps = (from x in ConfigUtils.ParseDictionarySpecificKey<int, float>(config, null).OrderBy((KeyValuePair<int, float> x) => x.Key)
 			select x).ToList();
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < steps.Count; i++)
 		{
-			int maxStep = ((i + 1 < list.Count) ? list[i + 1].Key : int.MaxValue);
+			int maxStep = ((i + 1 < steps.Count) ? steps[i + 1].Key : int.MaxValue);
 			nodes.Add(new Node
 			{
 				maxStep = maxStep,
-				valPerStep = list[i].Value
+				valPerStep = steps[i].Value
 			});
 		}
 	}
@@ -53,17 +53,17 @@ public class StepGrowingValue : ICreateFromConfig
 	/// </summary>
 	public float GetValue(int step)
 	{
-		int num = 0;
-		float num2 = 0f;
+		int prevStep = 0;
+		float total = 0f;
 		foreach (Node node in nodes)
 		{
 			if (step <= node.maxStep)
 			{
 				// Steps below the first key take the first rate, counted from step 0.
-				return num2 + (float)((step - num) * node.valPerStep);
+				return total + (step - prevStep) * node.valPerStep;
 			}
-			num2 += (float)((node.maxStep - num) * node.valPerStep);
-			num = node.maxStep;
+			total += (node.maxStep - prevStep) * node.valPerStep;
+			prevStep = node.maxStep;
 		}
 		// Reached only when no nodes are configured.
 		return float.NaN;
