@@ -18,8 +18,7 @@ namespace Infrastructure
         {
             if (initData is string)
             {
-                var str = initData as string;
-                SetText(str);
+                SetText(initData as string);
                 if (icon != null)
                 {
                     icon.gameObject.SetActive(false);

@@ -29,9 +29,9 @@ public class ModUtils
                 List<MyModInfo> workshopMods = GetWorkshopMods();
                 // A local mod wins over a subscribed item with the same nonzero uid; a uid of 0 is
                 // never treated as a duplicate.
-                foreach (var x in workshopMods.Where(x => x.uid != 0 && !mods.Where(y => x.uid == y.uid).IsEmpty()))
+                foreach (var mod in workshopMods.Where(x => x.uid != 0 && !mods.Where(y => x.uid == y.uid).IsEmpty()))
                 {
-                    Debug.Log("Workshop mod exists locally, ignoring workshop version: " + x.uid);
+                    Debug.Log("Workshop mod exists locally, ignoring workshop version: " + mod.uid);
                 }
                 workshopMods.RemoveAll(x => x.uid != 0 && !mods.Where(y => x.uid == y.uid).IsEmpty());
                 mods.AddRange(workshopMods);
@@ -89,8 +89,7 @@ public class ModUtils
     public void SetModEnabled(MyModInfo mod, bool enabled)
     {
         string modEnabledKey = GetModEnabledKey(mod);
-        int val = (enabled ? 1 : 0);
-        PlayerPrefs.SetInt(modEnabledKey, val);
+        PlayerPrefs.SetInt(modEnabledKey, enabled ? 1 : 0);
     }
 
     public void ToggleModEnabled(MyModInfo mod)
@@ -119,43 +118,42 @@ public class ModUtils
 
     private static List<MyModInfo> GetLocalMods()
     {
-        List<MyModInfo> list = new List<MyModInfo>();
+        List<MyModInfo> mods = new List<MyModInfo>();
         if (!Directory.Exists(ModFolder))
         {
-            return list;
+            return mods;
         }
-        string[] directories = Directory.GetDirectories(ModFolder);
-        foreach (string dir in directories)
+        foreach (string dir in Directory.GetDirectories(ModFolder))
         {
             MyModInfo modInfo = GetModInfo(dir);
             if (modInfo != null)
             {
-                list.Add(modInfo);
+                mods.Add(modInfo);
                 Debug.Log("Found local mod: \"" + modInfo.title + "\" with uid " + modInfo.uid + ". Enabled: " + IsModEnabled(modInfo));
             }
         }
-        return list;
+        return mods;
     }
 
     private static List<MyModInfo> GetWorkshopMods()
     {
-        List<MyModInfo> list = new List<MyModInfo>();
+        List<MyModInfo> mods = new List<MyModInfo>();
         if (!SteamManager.Initialized)
         {
             Debug.LogWarning("Steam not initialized. No workshop mods.");
-            return list;
+            return mods;
         }
         uint numSubscribedItems = SteamUGC.GetNumSubscribedItems();
-        PublishedFileId_t[] array = new PublishedFileId_t[numSubscribedItems];
-        numSubscribedItems = SteamUGC.GetSubscribedItems(array, numSubscribedItems);
+        PublishedFileId_t[] itemIds = new PublishedFileId_t[numSubscribedItems];
+        numSubscribedItems = SteamUGC.GetSubscribedItems(itemIds, numSubscribedItems);
         for (int i = 0; i < (int)numSubscribedItems; i++)
         {
-            PublishedFileId_t publishedFileId_t = array[i];
-            uint itemState = SteamUGC.GetItemState(publishedFileId_t);
-            Debug.Log("Workshop item " + publishedFileId_t.m_PublishedFileId.ToString() + " state: " + Convert.ToString(itemState, 2));
-            // Bit 4 of the item state is tested, and the item is skipped when it is not set or
+            PublishedFileId_t itemId = itemIds[i];
+            uint itemState = SteamUGC.GetItemState(itemId);
+            Debug.Log("Workshop item " + itemId.m_PublishedFileId.ToString() + " state: " + Convert.ToString(itemState, 2));
+            // The installed flag (4) of the item state is tested, and the item is skipped when it is not set or
             // when no install folder is returned.
-            if ((itemState & 4u) == 0 || !SteamUGC.GetItemInstallInfo(publishedFileId_t, out var _, out var pchFolder, 1000u, out var _))
+            if ((itemState & 4u) == 0 || !SteamUGC.GetItemInstallInfo(itemId, out var _, out var pchFolder, 1000u, out var _))
             {
                 continue;
             }
@@ -165,9 +163,9 @@ public class ModUtils
                 continue;
             }
             Debug.Log("Found workshop mod: \"" + modInfo.title + "\" with uid " + modInfo.uid + ". Enabled: " + IsModEnabled(modInfo));
-            list.Add(modInfo);
+            mods.Add(modInfo);
         }
-        return list;
+        return mods;
     }
 
     /// <summary>
@@ -177,43 +175,43 @@ public class ModUtils
     /// </summary>
     private static MyModInfo GetModInfo(string dir)
     {
-        string text = dir + Path.DirectorySeparatorChar + "ModConfig.json";
+        string configPath = dir + Path.DirectorySeparatorChar + "ModConfig.json";
         MyModInfo myModInfo = new MyModInfo();
-        string text2 = dir;
+        string folderName = dir;
         if (dir.IndexOf(Path.DirectorySeparatorChar) >= 0)
         {
-            text2 = dir.Substring(dir.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+            folderName = dir.Substring(dir.LastIndexOf(Path.DirectorySeparatorChar) + 1);
         }
         try
         {
-            if (!File.Exists(text))
+            if (!File.Exists(configPath))
             {
-                File.WriteAllText(text, "{}");
+                File.WriteAllText(configPath, "{}");
                 Debug.Log("Creating new ModConfig file: " + dir);
             }
-            string text3 = File.ReadAllText(text);
-            Dictionary<string, object> dictionary = (string.IsNullOrEmpty(text3.Trim()) ? new Dictionary<string, object>() : (Json.Deserialize(text3) as Dictionary<string, object>));
-            if (dictionary == null)
+            string json = File.ReadAllText(configPath);
+            Dictionary<string, object> config = (string.IsNullOrEmpty(json.Trim()) ? new Dictionary<string, object>() : (Json.Deserialize(json) as Dictionary<string, object>));
+            if (config == null)
             {
                 Debug.LogError("Mod config parsing error: " + dir);
                 return null;
             }
             myModInfo.modFolder = dir;
             // The title defaults to the last folder name.
-            myModInfo.title = (dictionary.ContainsKey("title") ? dictionary["title"].ToString() : text2);
-            myModInfo.description = (dictionary.ContainsKey("desc") ? dictionary["desc"].ToString() : "");
-            myModInfo.uid = (ulong)(dictionary.ContainsKey("uid") ? ulong.Parse(dictionary["uid"].ToString()) : 0L);
-            // Visibility defaults to 2, which is Private.
-            myModInfo.visibility = (MyModInfo.Visibility)(dictionary.ContainsKey("visibility") ? int.Parse(dictionary["visibility"].ToString()) : 2);
-            myModInfo.creatorName = (dictionary.ContainsKey("creator") ? dictionary["creator"].ToString() : "");
-            myModInfo.tags = (dictionary.ContainsKey("tags") ? ((string[])dictionary["tags"].ToString().Split(',').Select((string x) => x.Trim()).ToArray()) : new string[0]);
-            string text4 = dir + Path.DirectorySeparatorChar + "preview.png";
-            if (File.Exists(text4))
+            myModInfo.title = (config.ContainsKey("title") ? config["title"].ToString() : folderName);
+            myModInfo.description = (config.ContainsKey("desc") ? config["desc"].ToString() : "");
+            myModInfo.uid = (ulong)(config.ContainsKey("uid") ? ulong.Parse(config["uid"].ToString()) : 0L);
+            // Visibility defaults to Private.
+            myModInfo.visibility = (MyModInfo.Visibility)(config.ContainsKey("visibility") ? int.Parse(config["visibility"].ToString()) : (int)MyModInfo.Visibility.Private);
+            myModInfo.creatorName = (config.ContainsKey("creator") ? config["creator"].ToString() : "");
+            myModInfo.tags = (config.ContainsKey("tags") ? (config["tags"].ToString().Split(',').Select((string x) => x.Trim()).ToArray()) : new string[0]);
+            string previewPath = dir + Path.DirectorySeparatorChar + "preview.png";
+            if (File.Exists(previewPath))
             {
-                Texture2D texture2D = new Texture2D(1, 1);
-                texture2D.LoadImage(File.ReadAllBytes(text4));
+                Texture2D texture = new Texture2D(1, 1);
+                texture.LoadImage(File.ReadAllBytes(previewPath));
                 // The pivot is at the bottom-left, with 128 pixels per unit.
-                myModInfo.image = Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), Vector2.zero, 128f);
+                myModInfo.image = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), Vector2.zero, 128f);
             }
             return myModInfo;
         }

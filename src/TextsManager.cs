@@ -86,11 +86,11 @@ namespace Infrastructure
                 Utils.LogException("Can't find name pool: " + poolName);
                 return null;
             }
-            var list = textsConfig.GetValue<object>("pools." + poolName);
-            if (!(list is List<object> names))
+            var pool = textsConfig.GetValue<object>("pools." + poolName);
+            if (!(pool is List<object> names))
             {
                 Utils.LogException("Name pool " + poolName + " is not a list of objects but a " +
-                                    list.GetType().Name);
+                                    pool.GetType().Name);
                 return null;
             }
 
@@ -108,11 +108,11 @@ namespace Infrastructure
                 Utils.LogException("Can't find name pool: " + poolName);
                 return "NoName";
             }
-            var list = textsConfig.GetValue<object>("pools." + poolName);
-            if (!(list is List<object> names))
+            var pool = textsConfig.GetValue<object>("pools." + poolName);
+            if (!(pool is List<object> names))
             {
                 Utils.LogException("Name pool " + poolName + " is not a list of objects but a " +
-                                   list.GetType().Name);
+                                   pool.GetType().Name);
                 return "NoName";
             }
             var name = names.GetRandomElement();

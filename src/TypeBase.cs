@@ -322,8 +322,7 @@ namespace Infrastructure
             var className = componentConfig.GetValue<string>(InfraConfigConstants.PropertyClass) + "State";
 
             var instanceData = new InstanceComponentData() { subComponents = new List<GameComponentState>(), configPath = componentConfig.ConfigPath, key = componentConfig.Key };
-            var instance = Utils.InstantiateByClass<GameComponentState>(className, GameSpecificConnector.ComponentStateNamespace, GameSpecificConnector.ComponentStateAssembly, new object[] { instanceData });
-            return instance;
+            return Utils.InstantiateByClass<GameComponentState>(className, GameSpecificConnector.ComponentStateNamespace, GameSpecificConnector.ComponentStateAssembly, new object[] { instanceData });
         }
 
         protected virtual List<GameComponentState> GetInstanceComponentStates()

@@ -31,29 +31,29 @@ namespace Infrastructure
                 // A null placeholder marks the key as being built, so a reentrant request for the
                 // same key is detected as circular.
                 entriesByKey[key] = null;
-                T obj = null;
+                T entry = null;
                 try
                 {
-                    obj = CreateNewByKey<T>(key);
-                    entriesByKey[key] = obj;
+                    entry = CreateNewByKey<T>(key);
+                    entriesByKey[key] = entry;
                 }
                 finally
                 {
                     // A build that throws or gives null drops the placeholder, so a later request
                     // builds the key again instead of reporting a circular construction.
-                    if (obj == null) entriesByKey.Remove(key);
+                    if (entry == null) entriesByKey.Remove(key);
                 }
-                return obj;
+                return entry;
             }
             else
             {
-                var obj = (T)entriesByKey[key];
-                if (obj == null)
+                var entry = (T)entriesByKey[key];
+                if (entry == null)
                 {
                     Utils.LogException("Circular Type Construction - trying to get {0} with key {1} while it itself is being generated", typeof(T).Name, key);
                     return default(T);
                 }
-                return obj;
+                return entry;
             }
         }
 
@@ -123,8 +123,7 @@ namespace Infrastructure
 
             try
             {
-                var baseT = (T)(object)typeBase;
-                return baseT;
+                return (T)(object)typeBase;
             }
             catch (System.Exception e)
             {

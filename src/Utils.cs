@@ -290,8 +290,7 @@ namespace Infrastructure
             // fraction lifts the rect: with a height of 100 and 30 px of overflow, the pivot y
             // becomes 0.7.
             rect.pivot = new Vector2(toRight ? 1 : 0, 1 - minHeightFrac);
-            var localPos = rect.localPosition + new Vector3( toRight ? -10 : defaultHoverX, defaultHoverY, 0);
-            rect.localPosition = localPos;
+            rect.localPosition += new Vector3( toRight ? invertHoverX : defaultHoverX, defaultHoverY, 0);
         }
 
         public static void SetLayerRecursive(Transform transform, int layer)
@@ -601,8 +600,7 @@ namespace Infrastructure
                     // The constructor is chosen by the runtime types of the parameters. A mismatch
                     // throws and falls back to errorGetter, or to default when errorGetter is
                     // null.
-                    T cInstance = (T) Activator.CreateInstance(cType, constructorParms);
-                    return cInstance;
+                    return (T) Activator.CreateInstance(cType, constructorParms);
                 }
                 catch (Exception e)
                 {
