@@ -99,11 +99,11 @@ namespace Infrastructure
             }
 
             // Sources are not checked against blocked, so a blocked cell can still be a source.
-            foreach (var sour in sources)
+            foreach (var source in sources)
             {
-                distances[sour.x, sour.y] = 0;
-                openNodes.Insert(sour.x + sour.y * sizeX, 0);
-                parents[sour.x, sour.y] = -1;
+                distances[source.x, source.y] = 0;
+                openNodes.Insert(source.x + source.y * sizeX, 0);
+                parents[source.x, source.y] = -1;
             }
             while (openNodes.Count > 0)
             {

@@ -169,9 +169,9 @@ namespace Infrastructure
 					if(quads[x, y].objects.Count > 5) {
 						var iBuilder = new MyStringBuilder();
 						foreach(T i in quads[x, y].objects) {
-							var tt = i as IHasDebugName;
-							if(tt != null) {
-								iBuilder.AddTextAfterComma(tt.DebugName + " | " + i.GridPosition);
+							var named = i as IHasDebugName;
+							if(named != null) {
+								iBuilder.AddTextAfterComma(named.DebugName + " | " + i.GridPosition);
 							} else {
 								iBuilder.AddTextAfterComma(i.GridPosition);
 							}

@@ -38,8 +38,8 @@ namespace Infrastructure
             }
             this.size = size;
 
-            WorldPosition hSize = size.ToWorldPosition();
-            botLeft = new WorldPosition(center.x - hSize.x / 2.0f, center.y - hSize.y / 2.0f).ToGridPosition();
+            WorldPosition worldSize = size.ToWorldPosition();
+            botLeft = new WorldPosition(center.x - worldSize.x / 2.0f, center.y - worldSize.y / 2.0f).ToGridPosition();
             // topRight is inclusive, so the footprint spans size.x by size.y tiles.
             topRight = new GridPosition(botLeft.x + size.x - 1, botLeft.y + size.y - 1);
 

@@ -49,15 +49,15 @@ namespace Infrastructure
         public static float[,] CombineMaps(int sizeX, int sizeY, Dictionary<string, float> weights, Func<string, float[,]> mapGetter)
         {
             float[,] resultMap = new float[sizeX, sizeY];
-            for (var y = 0; y < sizeX; y++)
+            for (var x = 0; x < sizeX; x++)
             {
-                for (var x = 0; x < sizeY; x++)
+                for (var y = 0; y < sizeY; y++)
                 {
-                    resultMap[y, x] = 0;
+                    resultMap[x, y] = 0;
                     foreach(var layerWeight in weights)
                     {
                         float[,] layerMap = mapGetter(layerWeight.Key);
-                        resultMap[y, x] += layerMap[y, x] * layerWeight.Value;
+                        resultMap[x, y] += layerMap[x, y] * layerWeight.Value;
                     }
                 }
             }
@@ -73,12 +73,12 @@ namespace Infrastructure
         {
             float minVal = float.MaxValue;
             float maxVal = float.MinValue;
-            for (var y = 0; y < sizeX; y++)
+            for (var x = 0; x < sizeX; x++)
             {
-                for (var x = 0; x < sizeY; x++)
+                for (var y = 0; y < sizeY; y++)
                 {
-                    minVal = Mathf.Min(minVal, map[y, x]);
-                    maxVal = Mathf.Max(maxVal, map[y, x]);
+                    minVal = Mathf.Min(minVal, map[x, y]);
+                    maxVal = Mathf.Max(maxVal, map[x, y]);
                 }
             }
 

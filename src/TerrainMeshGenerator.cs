@@ -96,7 +96,7 @@ namespace Infrastructure
                 }
             }
 
-            Mesh resultMesh = new Mesh
+            return new Mesh
             {
                 // Set before the vertices: 16-bit indices reach only 65535 vertices.
                 indexFormat = vertices.Length > ushort.MaxValue ? IndexFormat.UInt32 : IndexFormat.UInt16,
@@ -106,8 +106,6 @@ namespace Infrastructure
                 uv2 = UV2s,
                 colors = vertexColors
             };
-            
-            return resultMesh;
         }
 
         static void SetCornerTerrainsInVertexColors(int[,] grid, int x, int y, Color[] colors, int startIndex)

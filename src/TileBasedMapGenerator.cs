@@ -86,7 +86,7 @@ namespace Infrastructure
                     catch (Exception ex)
                     {
                         Debug.LogException(ex);
-                        Debug.LogErrorFormat("Error instantiating object of type: {0} from base type {1}", className, "TerrainGeneratorBase");
+                        Debug.LogErrorFormat("Error instantiating object of type: {0} from base type {1}", className, nameof(TileMapGenStep));
                     }
                 }
             }
@@ -278,13 +278,13 @@ namespace Infrastructure
         {
             foreach (var mapPair in maps)
             {
-                float[,] resultMap = gen.GetData<float[,]>(mapPair.Key);
-                float[,] outMap = new float[resultMap.SizeX(), resultMap.SizeY()];
-                for (int x = 0; x < resultMap.SizeX(); x++)
+                float[,] inMap = gen.GetData<float[,]>(mapPair.Key);
+                float[,] outMap = new float[inMap.SizeX(), inMap.SizeY()];
+                for (int x = 0; x < inMap.SizeX(); x++)
                 {
-                    for (int y = 0; y < resultMap.SizeY(); y++)
+                    for (int y = 0; y < inMap.SizeY(); y++)
                     {
-                        outMap[x, y] = Mathf.Clamp(Mathf.Floor(resultMap[x, y] * (steps + 1)) / steps, 0, 1);
+                        outMap[x, y] = Mathf.Clamp(Mathf.Floor(inMap[x, y] * (steps + 1)) / steps, 0, 1);
                     }
                 }
                 gen.SetData(mapPair.Value, outMap);
@@ -403,16 +403,16 @@ namespace Infrastructure
             int distToFadeSq = distToFade * distToFade;
             foreach (var mapPair in maps)
             {
-                float[,] resultMap = gen.GetData<float[,]>(mapPair.Key);
-                float[,] outMap = new float[resultMap.SizeX(), resultMap.SizeY()];
-                for (int x = 0; x < resultMap.SizeX(); x++)
+                float[,] inMap = gen.GetData<float[,]>(mapPair.Key);
+                float[,] outMap = new float[inMap.SizeX(), inMap.SizeY()];
+                for (int x = 0; x < inMap.SizeX(); x++)
                 {
-                    for (int y = 0; y < resultMap.SizeY(); y++)
+                    for (int y = 0; y < inMap.SizeY(); y++)
                     {
                         int distX = x - anchorPosition.x;
                         int distY = y - anchorPosition.y;
                         int distSq = distX * distX + distY * distY;
-                        float currentVal = resultMap[x, y];
+                        float currentVal = inMap[x, y];
                         if (distSq > distToFadeSq)
                         {
                             outMap[x, y] = currentVal;
