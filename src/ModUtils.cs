@@ -151,7 +151,7 @@ public class ModUtils
             PublishedFileId_t itemId = itemIds[i];
             uint itemState = SteamUGC.GetItemState(itemId);
             Debug.Log("Workshop item " + itemId.m_PublishedFileId.ToString() + " state: " + Convert.ToString(itemState, 2));
-            // The installed flag (4) of the item state is tested, and the item is skipped when it is not set or
+            // The installed flag (4) of the item state is tested; the item is skipped without it or
             // when no install folder is returned.
             if ((itemState & 4u) == 0 || !SteamUGC.GetItemInstallInfo(itemId, out var _, out var pchFolder, 1000u, out var _))
             {
